@@ -1,9 +1,12 @@
 using System;
 using System.Threading.Tasks;
+using Acr.UserDialogs;
 using Plugin.LocalNotification;
 using Prism;
 using Prism.DryIoc;
 using Prism.Ioc;
+using TelraLia.Services;
+using TelraLia.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -53,6 +56,33 @@ namespace TelraLia
                this, typeof(LocalNotificationTappedEvent).FullName, LoadPageFromNotification);
 
             await navigateToMainPage();
+        }
+
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            // Every page name used in a navigation URI.
+            containerRegistry.RegisterForNavigation<NavigationPage>();
+            containerRegistry.RegisterForNavigation<LoginPage>();
+            containerRegistry.RegisterForNavigation<RegisterPage>();
+            containerRegistry.RegisterForNavigation<MainTabbedPage>();
+            containerRegistry.RegisterForNavigation<MainPage>();
+            containerRegistry.RegisterForNavigation<OrdonnanceTextPage>();
+            containerRegistry.RegisterForNavigation<OrdonnancePicturePage>();
+            containerRegistry.RegisterForNavigation<LastRequestPage>();
+            containerRegistry.RegisterForNavigation<LastRequestDetailPage>();
+            containerRegistry.RegisterForNavigation<ResponseDetailPage>();
+            containerRegistry.RegisterForNavigation<ImageViewerPage>();
+            containerRegistry.RegisterForNavigation<AbonnementListPage>();
+            containerRegistry.RegisterForNavigation<AbonnementPage>();
+            containerRegistry.RegisterForNavigation<PaiementDetailPage>();
+            containerRegistry.RegisterForNavigation<PaiementOrangeDetailPage>();
+            containerRegistry.RegisterForNavigation<PharmacieGardePage>();
+            containerRegistry.RegisterForNavigation<PharmacieDetailPage>();
+            containerRegistry.RegisterForNavigation<ProfilePage>();
+
+            containerRegistry.RegisterSingleton<IEvmetiaRestService, EvmetiaRestService>();
+            containerRegistry.RegisterSingleton<IChatService, ChatService>();
+            containerRegistry.RegisterInstance<IUserDialogs>(UserDialogs.Instance);
         }
 
         private async void LoadPageFromNotification(LocalNotificationTappedEvent e)

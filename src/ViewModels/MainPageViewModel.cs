@@ -12,7 +12,6 @@ using Prism.Commands;
 using Prism.Events;
 using Prism.Navigation;
 using Prism.Navigation.TabbedPages;
-using Prism.Services;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 
 using Prism.Commands;
 using Prism.Navigation;
-using Prism.Services;
 
 using TelraLia.Models;
 using System.Timers;

@@ -11,8 +11,6 @@ using Prism.Commands;
 using Prism.Events;
 using Prism.Navigation;
 using Prism.Navigation.TabbedPages;
-using Prism.Services;
-using Prism.Services.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.Net.Http;

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 
 using Prism.Commands;
 using Prism.Navigation;
-using Prism.Services;
 
 using TelraLia.Models;
 using System.Timers;

@@ -2,12 +2,10 @@ using TelraLia.Helpers;
 using TelraLia.Services;
 using Newtonsoft.Json;
 using Prism.Navigation;
-using Prism.Services;
 using Prism.Mvvm;
 using Newtonsoft.Json.Serialization;
 using System.Net.Http;
 using Microsoft.AspNetCore.SignalR.Client;
-using Prism.Services.Dialogs;
 
 namespace TelraLia.ViewModels
 {

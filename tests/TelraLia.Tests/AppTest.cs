@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using Server;
+using TelraLia.Host;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TelraLia.Tests
+{
+    /// <summary>
+    /// Starts the app as the host does, on a new device folder, against the server stand-in, and
+    /// acts on the page shown as a user would.
+    /// </summary>
+    public abstract class AppTest
+    {
+        protected static readonly string Url = ServerApp.Start("http://127.0.0.1:0").Urls.First();
+        static readonly StringWriter output = new StringWriter();
+        readonly int _shownBefore = UserDialogs.Shown.Length;
+        readonly int _outputBefore;
+
+        static AppTest()
+        {
+            Console.SetOut(TextWriter.Synchronized(output));
+        }
+
+        protected AppTest()
+        {
+            Environment.SetEnvironmentVariable("DEVICE_FOLDER", Directory.CreateTempSubdirectory("device").FullName);
+            Environment.SetEnvironmentVariable("DEVICE_GPS", "3.8667,11.5167");
+            Environment.SetEnvironmentVariable("DEVICE_CAMERA", null);
+            Environment.SetEnvironmentVariable("DEVICE_GALLERY", null);
+            Connectivity.NetworkAccess = NetworkAccess.Internet;
+            _outputBefore = Output.Length;
+        }
+
+        protected App App { get; private set; }
+
+        /// <summary>What the app printed (browser, map, dialer...) since the test began.</summary>
+        protected string Output => output.ToString().Substring(_outputBefore);
+
+        /// <summary>Alerts and toasts shown since the test began.</summary>
+        protected string[] Dialogs => UserDialogs.Shown.Skip(_shownBefore).ToArray();
+
+        protected Page Shown => Program.Shown(App.MainPage);
+
+        protected App Start() => App = Program.Start(Url, Url + "/paiement");
+
+        protected static async Task Until(Func<bool> condition, string what)
+        {
+            for (var i = 0; i < 300 && !condition(); i++)
+                await Task.Delay(50);
+            Assert.True(condition(), "Timed out waiting for " + what);
+        }
+
+        protected Task UntilShown<TPage>() => Until(() => Shown is TPage, typeof(TPage).Name + " (shown: " + Shown?.GetType().Name + ")");
+
+        protected Task UntilDialog(string message) => Until(() => Dialogs.Any(d => d.StartsWith(message)), message);
+
+        protected static IEnumerable<Element> All(Element element) =>
+            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(All));
+
+        protected IEnumerable<T> Views<T>() where T : Element => All(Shown).OfType<T>();
+
+        protected IEnumerable<string> Texts() =>
+            Views<Label>().Select(label => label.Text ?? string.Concat(label.FormattedText?.Spans.Select(s => s.Text) ?? new string[0]));
+
+        protected void Type(int entry, string text) => Views<Entry>().ElementAt(entry).Text = text;
+
+        /// <summary>Taps the button or the span with this text.</summary>
+        protected void Tap(string text)
+        {
+            var button = Views<Button>().FirstOrDefault(b => b.Text == text);
+            if (button != null)
+            {
+                ((IButtonController)button).SendClicked();
+                return;
+            }
+            var label = Views<Label>().First(l => l.FormattedText?.Spans.Any(s => s.Text == text) == true);
+            var span = label.FormattedText.Spans.First(s => s.Text == text);
+            ((TapGestureRecognizer)span.GestureRecognizers[0]).SendTapped(label);
+        }
+    }
+}
