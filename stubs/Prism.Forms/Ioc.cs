@@ -2,6 +2,7 @@
 // Microsoft.Extensions.DependencyInjection.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Extensions.DependencyInjection;
 using Prism.Events;
 using Prism.Navigation;
@@ -66,7 +67,9 @@ namespace Prism.Ioc
 
         public Type PageType(string name) => _pages[name];
 
+        /// <summary>Builds the type from the services, with those of the arguments its constructor takes.</summary>
         public object Resolve(Type type, params object[] arguments) =>
-            ActivatorUtilities.CreateInstance(_provider ?? (_provider = _services.BuildServiceProvider()), type, arguments);
+            ActivatorUtilities.CreateInstance(_provider ?? (_provider = _services.BuildServiceProvider()), type,
+                arguments.Where(a => type.GetConstructors().Any(c => c.GetParameters().Any(p => p.ParameterType.IsInstanceOfType(a)))).ToArray());
     }
 }

@@ -63,23 +63,30 @@ namespace Prism.Navigation
 
         public async Task NavigateAsync(string name, INavigationParameters parameters)
         {
-            parameters = parameters ?? new NavigationParameters();
             var segments = name.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+            var created = new List<Page>();
             if (name.StartsWith("/") || Page == null)
             {
                 var old = _container.Application.MainPage;
-                _container.Application.MainPage = Create(segments, 0, parameters);
+                _container.Application.MainPage = Create(segments, 0, created);
                 if (old != null) Destroy(old);
             }
             else if (segments[0] == "..")
             {
-                Page.Navigation.InsertPageBefore(Create(segments, 1, parameters), Page);
+                Page.Navigation.InsertPageBefore(Create(segments, 1, created), Page);
                 await Page.Navigation.PopAsync(false);
                 Destroy(Page);
             }
             else
             {
-                await Page.Navigation.PushAsync(Create(segments, 0, parameters), false);
+                await Page.Navigation.PushAsync(Create(segments, 0, created), false);
+            }
+            // Once in place, the new pages (and a tabbed page's tabs) and their view models get
+            // the parameters.
+            foreach (var page in created)
+            {
+                (page as INavigatingAware)?.OnNavigatingTo(parameters ?? new NavigationParameters());
+                (page.BindingContext as INavigatingAware)?.OnNavigatingTo(parameters ?? new NavigationParameters());
             }
         }
 
@@ -98,20 +105,18 @@ namespace Prism.Navigation
             tabs.CurrentPage = tabs.Children.First(tab => Inner(tab).GetType() == type);
         }
 
-        Page Create(string[] segments, int index, INavigationParameters parameters)
+        Page Create(string[] segments, int index, List<Page> created)
         {
             PrismContainer.Current = _container;
             var type = _container.PageType(segments[index]);
             var page = typeof(NavigationPage).IsAssignableFrom(type) && index + 1 < segments.Length
-                ? (Page)Activator.CreateInstance(type, Create(segments, index + 1, parameters))
+                ? (Page)Activator.CreateInstance(type, Create(segments, index + 1, created))
                 : (Page)Activator.CreateInstance(type);
-            var pages = page is TabbedPage tabbed ? new[] { page }.Concat(tabbed.Children.Select(Inner)) : new[] { page };
-            foreach (var each in pages)
+            foreach (var each in page is TabbedPage tabbed ? new[] { page }.Concat(tabbed.Children.Select(Inner)) : new[] { page })
             {
                 if (ViewModelLocator.GetAutowireViewModel(each) == null)
                     ViewModelLocator.SetAutowireViewModel(each, true);
-                (each as INavigatingAware)?.OnNavigatingTo(parameters);
-                (each.BindingContext as INavigatingAware)?.OnNavigatingTo(parameters);
+                created.Add(each);
             }
             return page;
         }

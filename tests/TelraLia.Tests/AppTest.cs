@@ -2,10 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Server;
 using TelraLia.Host;
+using TelraLia.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
@@ -52,11 +55,39 @@ namespace TelraLia.Tests
 
         protected App Start() => App = Program.Start(Url, Url + "/paiement");
 
-        protected static async Task Until(Func<bool> condition, string what)
+        /// <summary>A new user on the server, with PIN 1234.</summary>
+        protected static string NewUser(string lastname = "Mballa")
+        {
+            var username = "user" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var body = new StringContent($"{{\"Username\":\"{username}\",\"Lastname\":\"{lastname}\",\"Password\":\"1234\",\"PasswordConfirmation\":\"1234\"}}", Encoding.UTF8, "application/json");
+            new HttpClient().PostAsync(Url + "/api/Account/register", body).Result.EnsureSuccessStatusCode();
+            return username;
+        }
+
+        /// <summary>Starts the app and signs in on LoginPage; the tabbed home is shown.</summary>
+        protected async Task SignIn(string username)
+        {
+            Start();
+            await UntilShown<LoginPage>();
+            Type(0, username);
+            Type(1, "1234");
+            Tap("Connexion");
+            await UntilShown<MainPage>();
+        }
+
+        /// <summary>Taps the tab whose root page is a TPage and returns that page.</summary>
+        protected TPage SelectTab<TPage>() where TPage : Page
+        {
+            var tabs = (TabbedPage)((NavigationPage)App.MainPage).RootPage;
+            tabs.CurrentPage = tabs.Children.Single(t => ((NavigationPage)t).RootPage is TPage);
+            return (TPage)((NavigationPage)tabs.CurrentPage).RootPage;
+        }
+
+        protected async Task Until(Func<bool> condition, string what)
         {
             for (var i = 0; i < 300 && !condition(); i++)
                 await Task.Delay(50);
-            Assert.True(condition(), "Timed out waiting for " + what);
+            Assert.True(condition(), $"Timed out waiting for {what}; printed:\n{Output}");
         }
 
         protected Task UntilShown<TPage>() => Until(() => Shown is TPage, typeof(TPage).Name + " (shown: " + Shown?.GetType().Name + ")");
@@ -68,8 +99,11 @@ namespace TelraLia.Tests
 
         protected IEnumerable<T> Views<T>() where T : Element => All(Shown).OfType<T>();
 
-        protected IEnumerable<string> Texts() =>
-            Views<Label>().Select(label => label.Text ?? string.Concat(label.FormattedText?.Spans.Select(s => s.Text) ?? new string[0]));
+        protected List<string> Texts(Element element = null) =>
+            All(element ?? Shown).OfType<Label>().Select(label => label.Text ?? string.Concat(label.FormattedText?.Spans.Select(s => s.Text) ?? new string[0])).ToList();
+
+        /// <summary>Whether the page shows the invalid-subscription warning.</summary>
+        protected bool WarningShown => Views<Frame>().Any(f => f.IsVisible && Texts(f).Contains("Votre abonnement n'est pas valide ! S'abonner."));
 
         protected void Type(int entry, string text) => Views<Entry>().ElementAt(entry).Text = text;
 

@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
-using TelraLia.ViewModels;
 using TelraLia.Views;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
 
@@ -15,6 +15,24 @@ namespace TelraLia.Tests
             await UntilShown<LoginPage>();
             Assert.IsType<NavigationPage>(App.MainPage);
             Assert.Equal("LoginPageViewModel", Shown.BindingContext.GetType().Name);
+        }
+
+        [Fact]
+        public async Task WithStoredSessionOpensTheHomeAtOnceForTheCachedUser()
+        {
+            await SignIn(NewUser("Essomba"));
+            Start();
+            Assert.IsType<MainPage>(Shown);
+            await Until(() => Texts().Contains("Essomba"), "greeting");
+        }
+
+        [Fact]
+        public async Task ArrivingOnLoginPageWithAStoredTokenSignsInSilently()
+        {
+            await SignIn(NewUser());
+            SecureStorage.Remove("username");
+            Start();
+            await UntilShown<MainPage>();
         }
     }
 }

@@ -1,0 +1,112 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Server;
+using TelraLia.Views;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+
+namespace TelraLia.Tests
+{
+    public class AccountTests : AppTest
+    {
+        [Fact]
+        public async Task SignInOpensTheTabbedHomeGreetingTheUser()
+        {
+            var username = NewUser("Mballa");
+            await SignIn(username);
+            Assert.IsType<MainTabbedPage>(((NavigationPage)App.MainPage).RootPage);
+            await Until(() => Texts().Contains("Mballa"), "greeting");
+            Assert.Contains("Bonjour ", Texts());
+            Assert.True(WarningShown);
+            Assert.NotNull(await SecureStorage.GetAsync("oauth_token"));
+            SelectTab<ProfilePage>();
+            await Until(() => Texts().Contains(username), "profile");
+        }
+
+        [Fact]
+        public async Task SignInGreetsWithTheLoginWhenThereIsNoLastName()
+        {
+            var username = NewUser(lastname: "");
+            await SignIn(username);
+            await Until(() => Texts().Contains(username), "greeting");
+        }
+
+        [Fact]
+        public async Task AWrongPinIsRefusedAndTheRegisterLinkOpensRegisterPage()
+        {
+            Start();
+            await UntilShown<LoginPage>();
+            Type(0, NewUser());
+            Type(1, "9999");
+            Tap("Connexion");
+            await UntilDialog("Utilisateur ou mot de passe incorect!");
+            Assert.IsType<LoginPage>(Shown);
+            Tap("S'inscrire");
+            await UntilShown<RegisterPage>();
+            Assert.Equal("RegisterPageViewModel", Shown.BindingContext.GetType().Name);
+        }
+
+        [Fact]
+        public async Task RegisterOpensTheHomeWithTheNewUserAndItsPosition()
+        {
+            Start();
+            await UntilShown<LoginPage>();
+            Tap("S'inscrire");
+            await UntilShown<RegisterPage>();
+            var username = "new" + System.Guid.NewGuid().ToString("N").Substring(0, 8);
+            Type(0, username);
+            Type(1, "677001122");
+            Type(2, "4321");
+            Type(3, "4321");
+            Tap("S'inscrire");
+            await UntilShown<MainPage>();
+            await Until(() => Texts().Contains(username), "greeting");
+            Assert.Equal(3.8667, Store.Users[username].Latitude);
+            Assert.Equal(11.5167, Store.Users[username].Longitude);
+        }
+
+        [Fact]
+        public async Task RegisterRefusesBlankTakenAndUnconfirmedForms()
+        {
+            Start();
+            await UntilShown<LoginPage>();
+            Tap("S'inscrire");
+            await UntilShown<RegisterPage>();
+            Tap("S'inscrire");
+            await UntilDialog("Veuillez saisir tous les champs obligatoire");
+            Type(0, NewUser());
+            Type(2, "4321");
+            Type(3, "4321");
+            Tap("S'inscrire");
+            await UntilDialog("Ce login est déjà pris");
+            Type(0, "other" + System.Guid.NewGuid().ToString("N").Substring(0, 8));
+            Type(3, "1111");
+            Tap("S'inscrire");
+            await UntilDialog("Veuillez saisir tous les champs obligatoires");
+            Assert.IsType<RegisterPage>(Shown);
+        }
+
+        [Fact]
+        public async Task ProfileShowsTheUserAndLogoutDropsTheSession()
+        {
+            var username = NewUser("Nkodo");
+            await SignIn(username);
+            var profile = SelectTab<ProfilePage>();
+            await Until(() => Texts().Contains("Nkodo"), "profile");
+            Tap("S'abonner.");
+            Assert.IsType<AbonnementListPage>(Shown);
+            SelectTab<ProfilePage>();
+            Tap("Déconnexion");
+            await UntilShown<LoginPage>();
+            Assert.Null(await SecureStorage.GetAsync("oauth_token"));
+            Assert.Null(await SecureStorage.GetAsync("username"));
+            // The dropped profile no longer follows sign-ins.
+            Type(0, NewUser("Other"));
+            Type(1, "1234");
+            Tap("Connexion");
+            await UntilShown<MainPage>();
+            Assert.DoesNotContain("Other", Texts(profile));
+        }
+    }
+}
