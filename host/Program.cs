@@ -3,6 +3,7 @@
 // Usage: dotnet run --project host [ApiUrl [PaiementApiUrl]]
 using System;
 using System.Threading;
+using Plugin.LocalNotification;
 using TelraLia.Services;
 using Xamarin.Forms;
 
@@ -14,6 +15,7 @@ namespace TelraLia.Host
         {
             FormsPlatform.Forms.Init();
             DependencyService.Register<IAudio, Speaker>();
+            DependencyService.Register<ILocalNotificationService, LocalNotificationService>();
             Config.ApiUrl = apiUrl;
             Config.PaiementApiUrl = paiementApiUrl;
             return new App();

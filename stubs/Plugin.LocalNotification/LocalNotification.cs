@@ -1,11 +1,8 @@
 // Stand-in for Plugin.LocalNotification (not served here): shows a notification by printing and
-// keeping it; Tap is the user's tap on it.
+// keeping it; Tap is the user's tap on it. The platform head registers the service.
 using System;
 using System.Collections.Generic;
-using Plugin.LocalNotification;
 using Xamarin.Forms;
-
-[assembly: Dependency(typeof(LocalNotificationService))]
 
 namespace Plugin.LocalNotification
 {

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Text;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Text.Json;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Server;
@@ -25,6 +27,7 @@ namespace TelraLia.Tests
     {
         protected static readonly string Url = ServerApp.Start("http://127.0.0.1:0").Urls.First();
         static readonly StringWriter output = new StringWriter();
+        static readonly HttpClient http = new HttpClient();
         readonly int _shownBefore = UserDialogs.Shown.Length;
         readonly int _outputBefore;
 
@@ -55,14 +58,39 @@ namespace TelraLia.Tests
 
         protected App Start() => App = Program.Start(Url, Url + "/paiement");
 
+        /// <summary>Posts to the server stand-in as a test's own call, and reads the JSON answer.</summary>
+        protected static JsonElement Post(string path, object body, string token = null)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Post, Url + path) { Content = body as HttpContent ?? JsonContent.Create(body) };
+            if (token != null) request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            return JsonDocument.Parse(http.Send(request).EnsureSuccessStatusCode().Content.ReadAsStream()).RootElement;
+        }
+
         /// <summary>A new user on the server, with PIN 1234.</summary>
         protected static string NewUser(string lastname = "Mballa")
         {
             var username = "user" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            var body = new StringContent($"{{\"Username\":\"{username}\",\"Lastname\":\"{lastname}\",\"Password\":\"1234\",\"PasswordConfirmation\":\"1234\"}}", Encoding.UTF8, "application/json");
-            new HttpClient().PostAsync(Url + "/api/Account/register", body).Result.EnsureSuccessStatusCode();
+            Post("/api/Account/register", new { Username = username, Lastname = lastname, Password = "1234", PasswordConfirmation = "1234" });
             return username;
         }
+
+        protected static string Token(string username) =>
+            Post("/api/Account/token", new { Username = username, Password = "1234" }).GetProperty("token").GetString();
+
+        /// <summary>Gets the user past the subscription check: a payment placed, then settled as paid by this test.</summary>
+        protected static async Task Subscribe(string username)
+        {
+            var payment = Post("/paiement/placePayment", new { amount = "1500", phonenumber = "677000000", item_ref = 2 }).GetProperty("paymentId").GetString();
+            Post("/api/Abonnements", new { TypeAbonnementId = 2, CodePaiement = payment }, Token(username));
+            await ServerApp.Settle(payment, true, "Paiement accepté");
+        }
+
+        /// <summary>A typed request of the user's, sent from where the GPS stand-in is.</summary>
+        protected static long PostRequest(string username, params string[] products) =>
+            Post("/api/Ordonnances", new MultipartFormDataContent
+            {
+                { new StringContent(JsonSerializer.Serialize(new { Products = products, Latitude = 3.8667, Longitude = 11.5167, DateOrdonnance = DateTime.Now })), "json" }
+            }, Token(username)).GetProperty("id").GetInt64();
 
         /// <summary>Starts the app and signs in on LoginPage; the tabbed home is shown.</summary>
         protected async Task SignIn(string username)
@@ -102,6 +130,11 @@ namespace TelraLia.Tests
         protected List<string> Texts(Element element = null) =>
             All(element ?? Shown).OfType<Label>().Select(label => label.Text ?? string.Concat(label.FormattedText?.Spans.Select(s => s.Text) ?? new string[0])).ToList();
 
+        /// <summary>The views of a list's rows (of every group, in order), as the list builds them.</summary>
+        protected static List<List<Element>> Rows(ListView list) =>
+            (list.IsGroupingEnabled ? Enumerable.Range(0, list.TemplatedItems.Count).SelectMany(g => ((ITemplatedItemsList<Cell>)list.TemplatedItems).GetGroup(g)) : list.TemplatedItems)
+                .Select(cell => All(((ViewCell)cell).View).ToList()).ToList();
+
         /// <summary>Whether the page shows the invalid-subscription warning.</summary>
         protected bool WarningShown => Views<Frame>().Any(f => f.IsVisible && Texts(f).Contains("Votre abonnement n'est pas valide ! S'abonner."));
 
@@ -110,7 +143,7 @@ namespace TelraLia.Tests
         /// <summary>Taps the button or the span with this text.</summary>
         protected void Tap(string text)
         {
-            var button = Views<Button>().FirstOrDefault(b => b.Text == text);
+            var button = Views<Button>().FirstOrDefault(b => b.Text == text || (b.ImageSource as FileImageSource)?.File == text);
             if (button != null)
             {
                 ((IButtonController)button).SendClicked();
