@@ -18,7 +18,8 @@ namespace TelraLia.Host
             DependencyService.Register<ILocalNotificationService, LocalNotificationService>();
             Config.ApiUrl = apiUrl;
             Config.PaiementApiUrl = paiementApiUrl;
-            return new App();
+            // Like the phone, the app lives on the main thread.
+            return Device.InvokeOnMainThreadAsync(() => new App()).Result;
         }
 
         /// <summary>The page on screen: the current page down through navigation and tabs.</summary>

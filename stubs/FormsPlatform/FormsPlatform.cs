@@ -1,6 +1,8 @@
 // Stand-in for the phone's Xamarin.Forms platform, without any renderer: the services that
-// Xamarin.Forms asks of its platform. Work for the main thread runs at once on the calling thread.
+// Xamarin.Forms asks of its platform, and the phone's main thread, where the UI and the work posted
+// to it run one at a time.
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -16,27 +18,57 @@ namespace FormsPlatform
 {
     public static class Forms
     {
+        static readonly MainThread mainThread = new MainThread();
+
         public static void Init()
         {
-            Device.PlatformServices = new PlatformServices();
+            Device.PlatformServices = new PlatformServices(mainThread);
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
         }
+    }
+
+    /// <summary>One thread that runs the work posted to it in order; async code started there continues there.</summary>
+    class MainThread : SynchronizationContext
+    {
+        readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
+        readonly Thread _thread;
+
+        public MainThread()
+        {
+            _thread = new Thread(() =>
+            {
+                SetSynchronizationContext(this);
+                foreach (var action in _queue.GetConsumingEnumerable())
+                    action();
+            }) { IsBackground = true, Name = "main" };
+            _thread.Start();
+        }
+
+        public bool IsCurrent => Thread.CurrentThread == _thread;
+
+        public override void Post(SendOrPostCallback d, object state) => _queue.Add(() => d(state));
     }
 
     class PlatformServices : IPlatformServices
     {
         // Android's sizes for Default, Micro, Small, Medium, Large, Body, Header, Title, Subtitle, Caption.
         static readonly double[] namedSizes = { 14, 10, 14, 17, 22, 16, 14, 24, 16, 12 };
+        readonly MainThread _mainThread;
 
-        public bool IsInvokeRequired => false;
+        public PlatformServices(MainThread mainThread)
+        {
+            _mainThread = mainThread;
+        }
+
+        public bool IsInvokeRequired => !_mainThread.IsCurrent;
 
         public OSAppTheme RequestedTheme => OSAppTheme.Unspecified;
 
         public string RuntimePlatform => Device.Android;
 
-        public void BeginInvokeOnMainThread(Action action) => action();
+        public void BeginInvokeOnMainThread(Action action) => _mainThread.Post(state => action(), null);
 
-        public Ticker CreateTicker() => new TimerTicker();
+        public Ticker CreateTicker() => new TimerTicker(this);
 
         public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
 
@@ -56,7 +88,7 @@ namespace FormsPlatform
 
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => new HttpClient().GetStreamAsync(uri);
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+        public IIsolatedStorageFile GetUserStoreForApplication() => new IsolatedStorage();
 
         /// <summary>The phone's browser opens the address.</summary>
         public void OpenUriAction(Uri uri) => Console.WriteLine("Browser: " + uri);
@@ -68,20 +100,46 @@ namespace FormsPlatform
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             Timer timer = null;
-            timer = new Timer(state =>
+            timer = new Timer(state => BeginInvokeOnMainThread(() =>
             {
                 if (!callback()) timer.Dispose();
-            }, null, interval, interval);
+            }), null, interval, interval);
         }
     }
 
     class TimerTicker : Ticker
     {
+        readonly PlatformServices _services;
         Timer _timer;
 
-        protected override void EnableTimer() => _timer = new Timer(state => SendSignals(), null, 16, 16);
+        public TimerTicker(PlatformServices services)
+        {
+            _services = services;
+        }
+
+        protected override void EnableTimer() => _timer = new Timer(state => _services.BeginInvokeOnMainThread(() => SendSignals()), null, 16, 16);
 
         protected override void DisableTimer() => _timer?.Dispose();
+    }
+
+    /// <summary>The app's own storage, in the device folder.</summary>
+    class IsolatedStorage : IIsolatedStorageFile
+    {
+        static string Full(string path) =>
+            Path.Combine(Environment.GetEnvironmentVariable("DEVICE_FOLDER") ?? Path.Combine(Path.GetTempPath(), "device"), "isolated", path);
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult<DateTimeOffset>(File.GetLastWriteTimeUtc(Full(path)));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) =>
+            Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
     }
 
     class SystemResourcesProvider : ISystemResourcesProvider

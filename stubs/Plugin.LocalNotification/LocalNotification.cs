@@ -42,8 +42,8 @@ namespace Plugin.LocalNotification
             lock (shown) shown.Add(notification);
         }
 
-        /// <summary>The user taps the notification: the app gets its returning data.</summary>
-        public static void Tap(LocalNotification notification) =>
-            MessagingCenter.Send(new LocalNotificationTappedEvent { Data = notification.ReturningData }, typeof(LocalNotificationTappedEvent).FullName);
+        /// <summary>The user taps the notification: the app gets its returning data, on the main thread.</summary>
+        public static void Tap(LocalNotification notification) => Device.BeginInvokeOnMainThread(() =>
+            MessagingCenter.Send(new LocalNotificationTappedEvent { Data = notification.ReturningData }, typeof(LocalNotificationTappedEvent).FullName));
     }
 }

@@ -67,9 +67,15 @@ namespace Prism.Ioc
 
         public Type PageType(string name) => _pages[name];
 
-        /// <summary>Builds the type from the services, with those of the arguments its constructor takes.</summary>
-        public object Resolve(Type type, params object[] arguments) =>
-            ActivatorUtilities.CreateInstance(_provider ?? (_provider = _services.BuildServiceProvider()), type,
+        /// <summary>
+        /// A registered service, or else the type built from the services and those of the
+        /// arguments its constructor takes.
+        /// </summary>
+        public object Resolve(Type type, params object[] arguments)
+        {
+            var provider = _provider ?? (_provider = _services.BuildServiceProvider());
+            return provider.GetService(type) ?? ActivatorUtilities.CreateInstance(provider, type,
                 arguments.Where(a => type.GetConstructors().Any(c => c.GetParameters().Any(p => p.ParameterType.IsInstanceOfType(a)))).ToArray());
+        }
     }
 }

@@ -63,30 +63,23 @@ namespace Prism.Navigation
 
         public async Task NavigateAsync(string name, INavigationParameters parameters)
         {
+            parameters = parameters ?? new NavigationParameters();
             var segments = name.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
-            var created = new List<Page>();
             if (name.StartsWith("/") || Page == null)
             {
                 var old = _container.Application.MainPage;
-                _container.Application.MainPage = Create(segments, 0, created);
+                _container.Application.MainPage = Create(segments, 0, parameters);
                 if (old != null) Destroy(old);
             }
             else if (segments[0] == "..")
             {
-                Page.Navigation.InsertPageBefore(Create(segments, 1, created), Page);
+                Page.Navigation.InsertPageBefore(Create(segments, 1, parameters), Page);
                 await Page.Navigation.PopAsync(false);
                 Destroy(Page);
             }
             else
             {
-                await Page.Navigation.PushAsync(Create(segments, 0, created), false);
-            }
-            // Once in place, the new pages (and a tabbed page's tabs) and their view models get
-            // the parameters.
-            foreach (var page in created)
-            {
-                (page as INavigatingAware)?.OnNavigatingTo(parameters ?? new NavigationParameters());
-                (page.BindingContext as INavigatingAware)?.OnNavigatingTo(parameters ?? new NavigationParameters());
+                await Page.Navigation.PushAsync(Create(segments, 0, parameters), false);
             }
         }
 
@@ -105,18 +98,23 @@ namespace Prism.Navigation
             tabs.CurrentPage = tabs.Children.First(tab => Inner(tab).GetType() == type);
         }
 
-        Page Create(string[] segments, int index, List<Page> created)
+        /// <summary>
+        /// Builds the pages a URI names, wires their view models, and hands the parameters to each
+        /// new page (and a tabbed page's tabs) and its view model before it is shown.
+        /// </summary>
+        Page Create(string[] segments, int index, INavigationParameters parameters)
         {
             PrismContainer.Current = _container;
             var type = _container.PageType(segments[index]);
             var page = typeof(NavigationPage).IsAssignableFrom(type) && index + 1 < segments.Length
-                ? (Page)Activator.CreateInstance(type, Create(segments, index + 1, created))
+                ? (Page)Activator.CreateInstance(type, Create(segments, index + 1, parameters))
                 : (Page)Activator.CreateInstance(type);
             foreach (var each in page is TabbedPage tabbed ? new[] { page }.Concat(tabbed.Children.Select(Inner)) : new[] { page })
             {
                 if (ViewModelLocator.GetAutowireViewModel(each) == null)
                     ViewModelLocator.SetAutowireViewModel(each, true);
-                created.Add(each);
+                (each as INavigatingAware)?.OnNavigatingTo(parameters);
+                (each.BindingContext as INavigatingAware)?.OnNavigatingTo(parameters);
             }
             return page;
         }

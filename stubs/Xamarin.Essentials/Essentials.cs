@@ -17,14 +17,11 @@ namespace Xamarin.Essentials
             return Path.Combine(folder, key);
         }
 
+        // As on the phone, the store is read and written off the calling thread.
         public static Task<string> GetAsync(string key) =>
-            Task.FromResult(File.Exists(PathOf(key)) ? File.ReadAllText(PathOf(key)) : null);
+            Task.Run(() => File.Exists(PathOf(key)) ? File.ReadAllText(PathOf(key)) : null);
 
-        public static Task SetAsync(string key, string value)
-        {
-            File.WriteAllText(PathOf(key), value);
-            return Task.CompletedTask;
-        }
+        public static Task SetAsync(string key, string value) => Task.Run(() => File.WriteAllText(PathOf(key), value));
 
         public static bool Remove(string key)
         {

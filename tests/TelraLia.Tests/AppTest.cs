@@ -8,8 +8,11 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
+using Prism.Ioc;
 using Server;
+using SkiaSharp;
 using TelraLia.Host;
+using TelraLia.Services;
 using TelraLia.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -42,7 +45,8 @@ namespace TelraLia.Tests
             Environment.SetEnvironmentVariable("DEVICE_GPS", "3.8667,11.5167");
             Environment.SetEnvironmentVariable("DEVICE_CAMERA", null);
             Environment.SetEnvironmentVariable("DEVICE_GALLERY", null);
-            Connectivity.NetworkAccess = NetworkAccess.Internet;
+            if (Connectivity.NetworkAccess != NetworkAccess.Internet)
+                Connectivity.NetworkAccess = NetworkAccess.Internet;
             _outputBefore = Output.Length;
         }
 
@@ -92,7 +96,20 @@ namespace TelraLia.Tests
                 { new StringContent(JsonSerializer.Serialize(new { Products = products, Latitude = 3.8667, Longitude = 11.5167, DateOrdonnance = DateTime.Now })), "json" }
             }, Token(username)).GetProperty("id").GetInt64();
 
-        /// <summary>Starts the app and signs in on LoginPage; the tabbed home is shown.</summary>
+        /// <summary>A service of the app's, as its container holds it.</summary>
+        protected static T Service<T>() => (T)PrismContainer.Current.Resolve(typeof(T));
+
+        /// <summary>A JPEG file of that size, as a photo of a prescription.</summary>
+        protected static string Photo(int width, int height)
+        {
+            var path = Path.Combine(Directory.CreateTempSubdirectory("photos").FullName, "ordonnance.jpg");
+            using (var bitmap = new SKBitmap(width, height))
+            using (var data = SKImage.FromBitmap(bitmap).Encode(SKEncodedImageFormat.Jpeg, 90))
+                File.WriteAllBytes(path, data.ToArray());
+            return path;
+        }
+
+        /// <summary>Starts the app and signs in on LoginPage; the tabbed home is shown and connected.</summary>
         protected async Task SignIn(string username)
         {
             Start();
@@ -101,21 +118,42 @@ namespace TelraLia.Tests
             Type(1, "1234");
             Tap("Connexion");
             await UntilShown<MainPage>();
+            await Until(() => Service<IChatService>().IsConnected, "the home connected to the hub");
         }
 
         /// <summary>Taps the tab whose root page is a TPage and returns that page.</summary>
-        protected TPage SelectTab<TPage>() where TPage : Page
+        protected TPage SelectTab<TPage>() where TPage : Page => OnMain(() =>
         {
             var tabs = (TabbedPage)((NavigationPage)App.MainPage).RootPage;
             tabs.CurrentPage = tabs.Children.Single(t => ((NavigationPage)t).RootPage is TPage);
             return (TPage)((NavigationPage)tabs.CurrentPage).RootPage;
-        }
+        });
+
+        /// <summary>Runs on the app's main thread, as the user's touches do.</summary>
+        protected static void OnMain(Action action) => OnMain(() =>
+        {
+            action();
+            return true;
+        });
+
+        protected static T OnMain<T>(Func<T> read) => Device.IsInvokeRequired ? Device.InvokeOnMainThreadAsync(read).Result : read();
 
         protected async Task Until(Func<bool> condition, string what)
         {
-            for (var i = 0; i < 300 && !condition(); i++)
+            bool Met()
+            {
+                try
+                {
+                    return OnMain(condition);
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
+            }
+            for (var i = 0; i < 300 && !Met(); i++)
                 await Task.Delay(50);
-            Assert.True(condition(), $"Timed out waiting for {what}; printed:\n{Output}");
+            Assert.True(OnMain(condition), $"Timed out waiting for {what}; printed:\n{Output}");
         }
 
         protected Task UntilShown<TPage>() => Until(() => Shown is TPage, typeof(TPage).Name + " (shown: " + Shown?.GetType().Name + ")");
@@ -125,23 +163,30 @@ namespace TelraLia.Tests
         protected static IEnumerable<Element> All(Element element) =>
             new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(All));
 
-        protected IEnumerable<T> Views<T>() where T : Element => All(Shown).OfType<T>();
+        protected List<T> Views<T>(Page page = null) where T : Element => OnMain(() => All(page ?? Shown).OfType<T>().ToList());
 
-        protected List<string> Texts(Element element = null) =>
-            All(element ?? Shown).OfType<Label>().Select(label => label.Text ?? string.Concat(label.FormattedText?.Spans.Select(s => s.Text) ?? new string[0])).ToList();
+        protected List<string> Texts(Element element = null) => OnMain(() =>
+            All(element ?? Shown).OfType<Label>().Select(label => label.Text ?? string.Concat(label.FormattedText?.Spans.Select(s => s.Text) ?? new string[0])).ToList());
 
         /// <summary>The views of a list's rows (of every group, in order), as the list builds them.</summary>
-        protected static List<List<Element>> Rows(ListView list) =>
+        protected static List<List<Element>> Rows(ListView list) => OnMain(() =>
             (list.IsGroupingEnabled ? Enumerable.Range(0, list.TemplatedItems.Count).SelectMany(g => ((ITemplatedItemsList<Cell>)list.TemplatedItems).GetGroup(g)) : list.TemplatedItems)
-                .Select(cell => All(((ViewCell)cell).View).ToList()).ToList();
+                .Select(cell => All(((ViewCell)cell).View).ToList()).ToList());
+
+        /// <summary>Taps a row of a list (of the first group of a grouped list).</summary>
+        protected static void TapRow(ListView list, int index) => OnMain(() =>
+        {
+            if (list.IsGroupingEnabled) list.NotifyRowTapped(0, index);
+            else list.NotifyRowTapped(index, null);
+        });
 
         /// <summary>Whether the page shows the invalid-subscription warning.</summary>
         protected bool WarningShown => Views<Frame>().Any(f => f.IsVisible && Texts(f).Contains("Votre abonnement n'est pas valide ! S'abonner."));
 
-        protected void Type(int entry, string text) => Views<Entry>().ElementAt(entry).Text = text;
+        protected void Type(int entry, string text) => OnMain(() => Views<Entry>()[entry].Text = text);
 
         /// <summary>Taps the button or the span with this text.</summary>
-        protected void Tap(string text)
+        protected void Tap(string text) => OnMain(() =>
         {
             var button = Views<Button>().FirstOrDefault(b => b.Text == text || (b.ImageSource as FileImageSource)?.File == text);
             if (button != null)
@@ -152,6 +197,6 @@ namespace TelraLia.Tests
             var label = Views<Label>().First(l => l.FormattedText?.Spans.Any(s => s.Text == text) == true);
             var span = label.FormattedText.Spans.First(s => s.Text == text);
             ((TapGestureRecognizer)span.GestureRecognizers[0]).SendTapped(label);
-        }
+        });
     }
 }

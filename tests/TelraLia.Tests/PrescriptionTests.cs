@@ -11,15 +11,6 @@ namespace TelraLia.Tests
 {
     public class PrescriptionTests : AppTest
     {
-        static string Photo(int width, int height)
-        {
-            var path = Path.Combine(Directory.CreateTempSubdirectory("photos").FullName, "ordonnance.jpg");
-            using (var bitmap = new SKBitmap(width, height))
-            using (var data = SKImage.FromBitmap(bitmap).Encode(SKEncodedImageFormat.Jpeg, 90))
-                File.WriteAllBytes(path, data.ToArray());
-            return path;
-        }
-
         [Fact]
         public async Task TypedRequestRowsCanBeAddedAndRemovedAndBlankOnesAreRefused()
         {
@@ -30,11 +21,11 @@ namespace TelraLia.Tests
             Assert.Equal(5, Rows(list).Count);
             Tap("ic_add_white_24dp.png");
             Assert.Equal(6, Rows(list).Count);
-            ((IButtonController)Rows(list)[0].OfType<Button>().Single()).SendClicked();
+            OnMain(() => ((IButtonController)Rows(list)[0].OfType<Button>().Single()).SendClicked());
             Assert.Equal(5, Rows(list).Count);
             Tap("Envoyer");
             await UntilDialog("Veuillez saisir au moins un produit");
-            ((Entry)Rows(list)[0].Single(v => v is Entry)).Text = "Doliprane 500mg";
+            OnMain(() => ((Entry)Rows(list)[0].Single(v => v is Entry)).Text = "Doliprane 500mg");
             Tap("Envoyer");
             await UntilDialog("Veuillez acheter un abonnement s'il vous plait!");
             await UntilShown<AbonnementListPage>();
@@ -49,8 +40,8 @@ namespace TelraLia.Tests
             Tap("Saisir l'ordonnance");
             await UntilShown<OrdonnanceTextPage>();
             var rows = Rows(Views<ListView>().Single());
-            ((Entry)rows[0].Single(v => v is Entry)).Text = "Doliprane 500mg";
-            ((Entry)rows[2].Single(v => v is Entry)).Text = "Spasfon";
+            OnMain(() => ((Entry)rows[0].Single(v => v is Entry)).Text = "Doliprane 500mg");
+            OnMain(() => ((Entry)rows[2].Single(v => v is Entry)).Text = "Spasfon");
             Tap("Envoyer");
             await UntilShown<LastRequestPage>();
             Assert.DoesNotContain(Shown.Navigation.NavigationStack, p => p is OrdonnanceTextPage);
@@ -70,10 +61,10 @@ namespace TelraLia.Tests
             Tap("Prendre une photo de l'ordonnance");
             await UntilShown<OrdonnancePicturePage>();
             Assert.Contains("Evmetia", ((FileImageSource)Views<Image>().Single().Source).File);
-            Views<Switch>().Single().IsToggled = false;
+            OnMain(() => Views<Switch>().Single().IsToggled = false);
             Tap("Envoyer");
             await UntilDialog("Veuillez préciser les produits dont vous avez besoin");
-            Views<Editor>().Single().Text = "1 3";
+            OnMain(() => Views<Editor>().Single().Text = "1 3");
             Tap("Envoyer");
             await UntilDialog("Veuillez acheter un abonnement s'il vous plait!");
             await UntilShown<AbonnementListPage>();

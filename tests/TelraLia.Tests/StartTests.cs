@@ -22,7 +22,7 @@ namespace TelraLia.Tests
         {
             await SignIn(NewUser("Essomba"));
             Start();
-            Assert.IsType<MainPage>(Shown);
+            await UntilShown<MainPage>();
             await Until(() => Texts().Contains("Essomba"), "greeting");
         }
 
