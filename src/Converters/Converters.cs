@@ -136,7 +136,7 @@ namespace TelraLia.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return value == null ? "NC" : string.Format("{0} FCFA", value);
+            return value == null ? "NC" : string.Format("{0:0.##} FCFA", value);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

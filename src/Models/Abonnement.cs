@@ -7,7 +7,7 @@ namespace TelraLia.Models
     {
         public int id { get; set; }
         public string designation { get; set; }
-        public decimal prix { get; set; }
+        public int prix { get; set; }
         public string comments { get; set; }
         public int dureeValidite { get; set; }
     }
@@ -22,7 +22,7 @@ namespace TelraLia.Models
         public string Description { get; set; }
         public int PeriodeType { get; set; }
         public string Price { get; set; }
-        public decimal Montant { get; set; }
+        public int Montant { get; set; }
     }
 
     /// <summary>

@@ -1,6 +1,7 @@
 // Stand-in for the app's API server (/api, hub /hubs/chat) and for the mobile-money payment
 // service (/paiement): in memory. A payment stays pending; only Settle, called in-process by a
 // test, settles it. Run: dotnet run --project stubs/Server -- --urls http://127.0.0.1:5000
+using System.Collections.Concurrent;
 using System.Text.Json;
 using Microsoft.AspNetCore.SignalR;
 
@@ -181,10 +182,28 @@ public static class ServerApp
 /// </summary>
 public class ChatHub : Hub
 {
+    static readonly ConcurrentDictionary<HubCallerContext, string> connections = new();
+
+    /// <summary>Closes the user's open connections, as a server restart would; called by a test.</summary>
+    public static void Close(string username)
+    {
+        foreach (var connection in connections.Where(c => c.Value == username))
+            connection.Key.Abort();
+    }
+
     public override async Task OnConnectedAsync()
     {
         if (Store.UserOf(Context.GetHttpContext().Request) is Account account)
+        {
+            connections[Context] = account.Username;
             await Groups.AddToGroupAsync(Context.ConnectionId, account.Username);
+        }
+    }
+
+    public override Task OnDisconnectedAsync(Exception exception)
+    {
+        connections.TryRemove(Context, out _);
+        return Task.CompletedTask;
     }
 
     public Task SendMessage(string user, string message) => Clients.All.SendAsync("ReceiveMessage", user, message);

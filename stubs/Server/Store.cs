@@ -9,7 +9,7 @@ public class TypeAbonnement
 {
     public int Id { get; set; }
     public string Designation { get; set; }
-    public decimal Prix { get; set; }
+    public int Prix { get; set; }
     public string Comments { get; set; }
     public int DureeValidite { get; set; }
 }
