@@ -47,13 +47,18 @@ namespace TelraLia.Tests
             Assert.Equal("RegisterPageViewModel", Shown.BindingContext.GetType().Name);
         }
 
-        [Fact]
-        public async Task RegisterOpensTheHomeWithTheNewUserAndItsPosition()
+        async Task OpenRegisterPage()
         {
             Start();
             await UntilShown<LoginPage>();
             Tap("S'inscrire");
             await UntilShown<RegisterPage>();
+        }
+
+        [Fact]
+        public async Task RegisterOpensTheHomeWithTheNewUserAndItsPosition()
+        {
+            await OpenRegisterPage();
             var username = "new" + System.Guid.NewGuid().ToString("N").Substring(0, 8);
             Type(0, username);
             Type(1, "677001122");
@@ -69,10 +74,7 @@ namespace TelraLia.Tests
         [Fact]
         public async Task RegisterRefusesBlankTakenAndUnconfirmedForms()
         {
-            Start();
-            await UntilShown<LoginPage>();
-            Tap("S'inscrire");
-            await UntilShown<RegisterPage>();
+            await OpenRegisterPage();
             Tap("S'inscrire");
             await UntilDialog("Veuillez saisir tous les champs obligatoire");
             Type(0, NewUser());

@@ -93,7 +93,7 @@ namespace TelraLia.Tests
             Assert.Contains("Map: 3.861,11.52 (Driving)", Output);
 
             // Without a GPS fix the reply shows no distance.
-            OnMain(() => Shown.Navigation.PopAsync());
+            await OnMain(() => Shown.Navigation.PopAsync());
             Environment.SetEnvironmentVariable("DEVICE_GPS", null);
             TapRow(replies, 1);
             await UntilShown<ResponseDetailPage>();

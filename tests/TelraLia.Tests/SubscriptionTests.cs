@@ -21,6 +21,17 @@ namespace TelraLia.Tests
             return (AbonnementPage)Shown;
         }
 
+        /// <summary>Signs in and pays the monthly subscription from that number; the payment's code.</summary>
+        async Task<string> PayMonthly<TDetailPage>(string username, string number)
+        {
+            await SignIn(username);
+            await OpenMonthly();
+            Type(0, number);
+            Tap("Payer");
+            await UntilShown<TDetailPage>();
+            return Store.Subscriptions.Single(s => s.Username == username).CodePaiement;
+        }
+
         [Fact]
         public async Task TheListShowsTheTypesKeepsThemCachedAndOpensOne()
         {
@@ -67,13 +78,7 @@ namespace TelraLia.Tests
         [Fact]
         public async Task PayingByOrangeMoneyOpensItsPaymentPage()
         {
-            var username = NewUser();
-            await SignIn(username);
-            await OpenMonthly();
-            Type(0, "699000000");
-            Tap("Payer");
-            await UntilShown<PaiementOrangeDetailPage>();
-            var code = Store.Subscriptions.Single(s => s.Username == username).CodePaiement;
+            var code = await PayMonthly<PaiementOrangeDetailPage>(NewUser(), "699000000");
             Assert.Equal("PENDING", Store.Payments[code]);
             Assert.Equal($"{Url}/paiement/payments/{code}", ((UrlWebViewSource)Views<WebView>().Single().Source).Url);
             Assert.Equal(new[] { "AbonnementListPage", "PaiementOrangeDetailPage" }, Shown.Navigation.NavigationStack.Select(p => p.GetType().Name));
@@ -82,20 +87,14 @@ namespace TelraLia.Tests
         [Fact]
         public async Task APaidPaymentActivatesTheSubscription()
         {
-            var username = NewUser();
-            await SignIn(username);
-            var home = Shown;
-            await OpenMonthly();
-            Type(0, "677000000");
-            Tap("Payer");
-            await UntilShown<PaiementDetailPage>();
+            var code = await PayMonthly<PaiementDetailPage>(NewUser(), "677000000");
             Assert.Equal(new[] { "AbonnementListPage", "PaiementDetailPage" }, Shown.Navigation.NavigationStack.Select(p => p.GetType().Name));
             foreach (var text in new[] { "MTN Mobile Money", "En attente de confirmation", "Mensuel (1500 FCFA)", "677000000", "Composez le *126# sur votre téléphone" })
                 Assert.Contains(text, Texts());
 
-            await ServerApp.Settle(Store.Subscriptions.Single(s => s.Username == username).CodePaiement, true, "Paiement accepté");
+            await ServerApp.Settle(code, true, "Paiement accepté");
             await UntilDialog("Paiement effectué avec succès!");
-            var profile = SelectTab<ProfilePage>();
+            SelectTab<ProfilePage>();
             await Until(() => Texts().Contains("Mensuel") && !WarningShown, "the profile's subscription");
             Assert.NotNull(Barrel.Current.Get<User>("CurrentUser").DateFinAbonnement);
             SelectTab<MainPage>();
@@ -111,13 +110,8 @@ namespace TelraLia.Tests
         [Fact]
         public async Task AFailedPaymentChangesNothing()
         {
-            var username = NewUser();
-            await SignIn(username);
-            await OpenMonthly();
-            Type(0, "677000000");
-            Tap("Payer");
-            await UntilShown<PaiementDetailPage>();
-            await ServerApp.Settle(Store.Subscriptions.Single(s => s.Username == username).CodePaiement, false, "Solde insuffisant");
+            var code = await PayMonthly<PaiementDetailPage>(NewUser(), "677000000");
+            await ServerApp.Settle(code, false, "Solde insuffisant");
             await UntilDialog("Paiement échoué : Solde insuffisant");
             SelectTab<ProfilePage>();
             Assert.True(WarningShown);
