@@ -47,6 +47,23 @@ namespace TelraLia.Tests
             Assert.Equal("RegisterPageViewModel", Shown.BindingContext.GetType().Name);
         }
 
+        [Fact]
+        public async Task SignInExplainsALocationOffAndAnUnreachableServer()
+        {
+            Start();
+            await UntilShown<LoginPage>();
+            Type(0, NewUser());
+            Type(1, "1234");
+            System.Environment.SetEnvironmentVariable("DEVICE_GPS", null);
+            Tap("Connexion");
+            await UntilDialog("Veuillez activer le GPS");
+            System.Environment.SetEnvironmentVariable("DEVICE_GPS", "3.8667,11.5167");
+            Config.ApiUrl = "http://127.0.0.1:1";
+            Tap("Connexion");
+            await UntilDialog("Vérifiez votre connection internet");
+            Assert.IsType<LoginPage>(Shown);
+        }
+
         async Task OpenRegisterPage()
         {
             Start();
