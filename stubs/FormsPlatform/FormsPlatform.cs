@@ -126,7 +126,7 @@ namespace FormsPlatform
     class IsolatedStorage : IIsolatedStorageFile
     {
         static string Full(string path) =>
-            Path.Combine(Environment.GetEnvironmentVariable("DEVICE_FOLDER") ?? Path.Combine(Path.GetTempPath(), "device"), "isolated", path);
+            Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "isolated", path);
 
         public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
 

@@ -4,6 +4,7 @@ using System;
 using System.IO;
 using Newtonsoft.Json;
 using SQLite;
+using Xamarin.Essentials;
 
 namespace MonkeyCache.SQLite
 {
@@ -27,7 +28,7 @@ namespace MonkeyCache.SQLite
         {
             get
             {
-                var folder = Path.Combine(Environment.GetEnvironmentVariable("DEVICE_FOLDER") ?? Path.Combine(Path.GetTempPath(), "device"), ApplicationId);
+                var folder = Path.Combine(FileSystem.AppDataDirectory, ApplicationId);
                 if (current?._folder != folder) current = new Barrel(folder);
                 return current;
             }

@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Plugin.Media.Abstractions;
+using Xamarin.Essentials;
 
 namespace Plugin.Media
 {
@@ -25,7 +26,7 @@ namespace Plugin.Media
         public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options)
         {
             var photo = Environment.GetEnvironmentVariable("DEVICE_CAMERA");
-            var folder = Path.Combine(Environment.GetEnvironmentVariable("DEVICE_FOLDER") ?? Path.Combine(Path.GetTempPath(), "device"), options.Directory ?? "");
+            var folder = Path.Combine(FileSystem.AppDataDirectory, options.Directory ?? "");
             Directory.CreateDirectory(folder);
             var path = Path.Combine(folder, "IMG_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + Path.GetExtension(photo));
             File.Copy(photo, path, true);

@@ -8,11 +8,17 @@ using System.Threading.Tasks;
 
 namespace Xamarin.Essentials
 {
+    public static class FileSystem
+    {
+        /// <summary>The app's storage on the phone: the device folder setting.</summary>
+        public static string AppDataDirectory => Environment.GetEnvironmentVariable("DEVICE_FOLDER") ?? Path.Combine(Path.GetTempPath(), "device");
+    }
+
     public static class SecureStorage
     {
         static string PathOf(string key)
         {
-            var folder = Path.Combine(Environment.GetEnvironmentVariable("DEVICE_FOLDER") ?? Path.Combine(Path.GetTempPath(), "device"), "securestorage");
+            var folder = Path.Combine(FileSystem.AppDataDirectory, "securestorage");
             Directory.CreateDirectory(folder);
             return Path.Combine(folder, key);
         }
