@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using Prism.Mvvm;
 
 namespace TelraLia.Models
 {
@@ -12,19 +13,32 @@ namespace TelraLia.Models
 
     /// <summary>
     /// A prescription request, typed (Products) or photographed (FileName), with the pharmacies'
-    /// replies.
+    /// replies. FileName and Statut are changed in place on a shown request, so they tell their
+    /// bindings.
     /// </summary>
-    public class OrdonnanceDto
+    public class OrdonnanceDto : BindableBase
     {
+        private string _fileName;
+        private int _statut;
+
+
         public long Id { get; set; }
         public DateTime DateOrdonnance { get; set; }
         public string Comments { get; set; }
         public bool NeedAllProducts { get; set; }
-        public string FileName { get; set; }
+        public string FileName { get => _fileName; set => SetProperty(ref _fileName, value); }
         public double Latitude { get; set; }
         public double Longitude { get; set; }
         public List<string> Products { get; set; }
-        public int Statut { get; set; }
+        public int Statut
+        {
+            get => _statut;
+            set
+            {
+                if (SetProperty(ref _statut, value))
+                    RaisePropertyChanged(nameof(ShowNewResponse));
+            }
+        }
         public List<ResponseOrdonnanceDto> Reponses { get; set; } = new List<ResponseOrdonnanceDto>();
 
         public string ProductsJoin => Products == null ? null : string.Join(", ", Products);

@@ -91,8 +91,8 @@ namespace TelraLia.ViewModels
             await GetData();
         }
         /// <summary>
-        /// Updates only the subscription dates of the cached user; the rest of the cached record is
-        /// left as it is.
+        /// Updates only the subscription state and dates of the cached user; the rest of the cached
+        /// record is left as it is.
         /// </summary>
         private void NotifyAbonnement(AbonnementEventArgs obj)
         {
@@ -100,6 +100,8 @@ namespace TelraLia.ViewModels
 
             // Assumes a user is already cached under this key; if none is, the next line throws.
             var user = Barrel.Current.Get<User>("CurrentUser");
+            user.IsValid = obj.IsValid;
+            user.TypeAbonnement = obj.TypeAbonnement;
             user.DateAbonnement = obj.DateAbonnement;
             user.DateFinAbonnement = obj.DateFinAbonnement;
 
@@ -403,7 +405,7 @@ namespace TelraLia.ViewModels
                 {
                     await _restService.dlg.AlertAsync("Paiement effectué avec succès!", "Information", "Ok");
                     // A successful payment is republished as a subscription change, which updates
-                    // the cached user's dates in NotifyAbonnement.
+                    // the cached user's subscription in NotifyAbonnement.
                     _eA.GetEvent<AbonnementEvent>().Publish(args.abonnement);
                 }
                 else

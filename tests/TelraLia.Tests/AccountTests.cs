@@ -110,9 +110,13 @@ namespace TelraLia.Tests
         public async Task ProfileShowsTheUserAndLogoutDropsTheSession()
         {
             var username = NewUser("Nkodo");
+            Store.Users[username].Firstname = "Paul";
             await SignIn(username);
             var profile = SelectTab<ProfilePage>();
             await Until(() => Texts().Contains("Nkodo"), "profile");
+            var texts = Texts();
+            Assert.Equal("Nkodo", texts[texts.IndexOf("Noms") + 1]);
+            Assert.Equal("Paul", texts[texts.IndexOf("Prénoms") + 1]);
             Tap("S'abonner.");
             Assert.IsType<AbonnementListPage>(Shown);
             SelectTab<ProfilePage>();

@@ -51,6 +51,11 @@ namespace TelraLia.Tests
             TapRow(list, 1);
             await UntilShown<LastRequestDetailPage>();
             await Until(() => Store.Ordonnances[spasfon].Statut == 1 && Texts(home).Contains("1"), "read request and badge");
+            // Back on the list, the read request is no longer bold and has no new-reply dot.
+            await OnMain(() => Shown.Navigation.PopAsync());
+            var row = Rows(list)[1];
+            Assert.All(row.OfType<Label>(), label => Assert.Equal(FontAttributes.None, OnMain(() => label.FontAttributes)));
+            Assert.False(OnMain(() => row.OfType<Frame>().Last().IsVisible));
         }
 
         [Fact]
@@ -117,6 +122,7 @@ namespace TelraLia.Tests
             TapRow(requests, 0);
             await UntilShown<LastRequestDetailPage>();
             var image = Views<Image>().Single();
+            Assert.StartsWith(Url + "/uploads/", OnMain(() => ((UriImageSource)image.Source).Uri.ToString()));
             OnMain(() => ((TapGestureRecognizer)image.GestureRecognizers[0]).SendTapped(image));
             await UntilShown<ImageViewerPage>();
             var uri = ((UriImageSource)Views<Image>().Single().Source).Uri;

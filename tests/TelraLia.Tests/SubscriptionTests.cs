@@ -105,6 +105,14 @@ namespace TelraLia.Tests
             OnMain(() => ((Entry)Rows(Views<ListView>().Single())[0].Single(v => v is Entry)).Text = "Spasfon");
             Tap("Envoyer");
             await UntilShown<LastRequestPage>();
+
+            // Started again, the app serves the cached user: still subscribed.
+            Start();
+            await UntilShown<MainPage>();
+            await Until(() => Texts().Contains("Bonjour "), "greeting");
+            Assert.False(WarningShown);
+            SelectTab<ProfilePage>();
+            await Until(() => Texts().Contains("Mensuel"), "the profile's subscription after a start");
         }
 
         [Fact]
