@@ -161,6 +161,11 @@ namespace TelraLia.Services
             await _chat.ConnectAsync();
         }
 
+        public async Task DisconnectFromHub()
+        {
+            await _chat.DisconnectAsync();
+        }
+
         public async Task<User> Login(LoginDto item)
         {
             var uri = new Uri(string.Format(Config.ApiUrl + @"/api/Account/token", string.Empty));

@@ -11,6 +11,7 @@ namespace TelraLia.Services
         Task<List<TypeAbonnementDto>> GetTypeAbonnements();
         Task<List<OrdonnanceDto>> GetOrdonnances();
         Task ConnectToHub();
+        Task DisconnectFromHub();
         Task<User> Login(LoginDto item);
         Task<User> RefreshToken();
         Task<List<Pharmacie>> GetPharmacieGarde(string ville);

@@ -102,12 +102,14 @@ namespace TelraLia.ViewModels
 
         /// <summary>
         /// Removing the stored token and username before the absolute navigation resets the stack
-        /// to the login page, so back cannot return to the account screens.
+        /// to the login page, so back cannot return to the account screens. The hub connection,
+        /// opened with this user's token, is closed, so the next sign-in connects with its own.
         /// </summary>
         async Task ExecuteLogoutCommand()
         {
             SecureStorage.Remove("oauth_token");
             SecureStorage.Remove("username");
+            await _restService.DisconnectFromHub();
 
             await _nav.NavigateAsync("/NavigationPage/LoginPage"); 
         }

@@ -47,6 +47,14 @@ public static class ServerApp
         builder.Services.AddSignalR();
         var app = builder.Build();
         hub = app.Services.GetRequiredService<IHubContext<ChatHub>>();
+        // Like an authorized hub, a connection without a known token is refused before it starts.
+        app.Use(async (context, next) =>
+        {
+            if (context.Request.Path.StartsWithSegments("/hubs/chat") && Store.UserOf(context.Request) == null)
+                context.Response.StatusCode = StatusCodes.Status401Unauthorized;
+            else
+                await next();
+        });
         app.MapHub<ChatHub>("/hubs/chat");
 
         app.MapPost("/api/Account/register", (Registration r) =>

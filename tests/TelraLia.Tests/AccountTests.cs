@@ -1,6 +1,8 @@
 using System.Linq;
 using System.Threading.Tasks;
+using Plugin.LocalNotification;
 using Server;
+using TelraLia.Services;
 using TelraLia.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -124,12 +126,20 @@ namespace TelraLia.Tests
             await UntilShown<LoginPage>();
             Assert.Null(await SecureStorage.GetAsync("oauth_token"));
             Assert.Null(await SecureStorage.GetAsync("username"));
-            // The dropped profile no longer follows sign-ins.
-            Type(0, NewUser("Other"));
+            // The dropped profile no longer follows sign-ins, and the next user gets live replies.
+            // As long as the next user takes to type: past the hub's one reconnect attempt.
+            await Task.Delay(5000);
+            var other = NewUser("Other");
+            await Subscribe(other);
+            Type(0, other);
             Type(1, "1234");
             Tap("Connexion");
             await UntilShown<MainPage>();
             Assert.DoesNotContain("Other", Texts(profile));
+            await Until(() => Service<IChatService>().IsConnected, "the hub connected for the next user");
+            var notified = LocalNotificationService.Shown.Length;
+            PostRequest(other, "Doliprane 500mg");
+            await Until(() => LocalNotificationService.Shown.Length > notified, "the next user's notification");
         }
     }
 }
