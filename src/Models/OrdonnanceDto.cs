@@ -21,7 +21,6 @@ namespace TelraLia.Models
         private string _fileName;
         private int _statut;
 
-
         public long Id { get; set; }
         public DateTime DateOrdonnance { get; set; }
         public string Comments { get; set; }
