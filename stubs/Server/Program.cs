@@ -201,11 +201,10 @@ public class ChatHub : Hub
 
     public override async Task OnConnectedAsync()
     {
-        if (Store.UserOf(Context.GetHttpContext().Request) is Account account)
-        {
-            connections[Context] = account.Username;
-            await Groups.AddToGroupAsync(Context.ConnectionId, account.Username);
-        }
+        // Only a known token gets this far (see the refusal before MapHub).
+        var account = Store.UserOf(Context.GetHttpContext().Request);
+        connections[Context] = account.Username;
+        await Groups.AddToGroupAsync(Context.ConnectionId, account.Username);
     }
 
     public override Task OnDisconnectedAsync(Exception exception)
