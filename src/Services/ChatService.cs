@@ -21,6 +21,9 @@ namespace TelraLia.Services
 
         Random random = new Random();
 
+        // Set by DisconnectAsync and cleared by ConnectAsync, so a close asked for is not undone.
+        bool disconnecting;
+
         public ChatService()
         {
             hubConnection = new HubConnectionBuilder()
@@ -36,8 +39,8 @@ namespace TelraLia.Services
                 })
                 .Build();
 
-            // After any close, one reconnect attempt is made. If it fails, no further attempt
-            // comes from here.
+            // After a close that DisconnectAsync did not ask for, one reconnect attempt is made.
+            // If it fails, no further attempt comes from here.
             hubConnection.Closed += async (error) =>
             {
                 OnConnectionClosed?.Invoke(this,
@@ -46,6 +49,7 @@ namespace TelraLia.Services
                 // random.Next(0, 5) yields 0 to 4, so the reconnect waits 0, 1, 2, 3 or 4 whole
                 // seconds.
                 await Task.Delay(random.Next(0, 5) * 1000);
+                if (disconnecting) return;
                 try
                 {
                     await ConnectAsync();
@@ -70,6 +74,7 @@ namespace TelraLia.Services
 
         public async Task ConnectAsync()
         {
+            disconnecting = false;
             // This guard stops StartAsync from being called on an already started connection.
             if (IsConnected) return;
 
@@ -87,6 +92,7 @@ namespace TelraLia.Services
 
         public async Task DisconnectAsync()
         {
+            disconnecting = true;
             // If the flag is already false, StopAsync is skipped.
             if (!IsConnected) return;
             await hubConnection.StopAsync();

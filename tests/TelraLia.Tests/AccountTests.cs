@@ -127,8 +127,6 @@ namespace TelraLia.Tests
             Assert.Null(await SecureStorage.GetAsync("oauth_token"));
             Assert.Null(await SecureStorage.GetAsync("username"));
             // The dropped profile no longer follows sign-ins, and the next user gets live replies.
-            // As long as the next user takes to type: past the hub's one reconnect attempt.
-            await Task.Delay(5000);
             var other = NewUser("Other");
             await Subscribe(other);
             Type(0, other);

@@ -51,6 +51,9 @@ namespace TelraLia.Tests
             chat.OnConnectionClosed += (sender, e) => closed++;
             Connectivity.NetworkAccess = NetworkAccess.None;
             await Until(() => closed == 1, "the hub closed");
+            // Closed on purpose, the hub stays closed past the delay of a reconnect after a loss.
+            await Task.Delay(5000);
+            Assert.False(chat.IsConnected);
             Connectivity.NetworkAccess = NetworkAccess.Internet;
             await Until(() => chat.IsConnected, "the hub connected");
 
