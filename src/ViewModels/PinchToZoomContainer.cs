@@ -1,6 +1,5 @@
 using System;
 using TelraLia.Extensions;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace TelraLia.ViewModels
@@ -32,18 +31,17 @@ namespace TelraLia.ViewModels
             {
                 case GestureStatus.Running:
                     {
-                        var displayInfo = DeviceDisplay.MainDisplayInfo;
-                        // Keeps translation between 0 and minus the overflow, e.g. 1200 wide
-                        // content on a 1080 display pans from 0 to -120. The display size is in
-                        // pixels while Width is in device-independent units.
+                        // Keeps translation between 0 and minus the overflow of the zoomed
+                        // content over this view, both in device-independent units, e.g. 300 wide
+                        // content at scale 2 in a 300 wide view pans from 0 to -300.
                         Content.TranslationX =
                             Math.Max(
                                 Math.Min(0, xOffset + e.TotalX),
-                                -Math.Abs(Content.Width - displayInfo.Width));
+                                -Math.Abs(Content.Width * Content.Scale - Width));
                         Content.TranslationY =
                             Math.Max(
                                 Math.Min(0, yOffset + e.TotalY),
-                                -Math.Abs(Content.Height - displayInfo.Height));
+                                -Math.Abs(Content.Height * Content.Scale - Height));
 
                         break;
                     }

@@ -143,18 +143,6 @@ namespace Xamarin.Essentials
         }
     }
 
-    public struct DisplayInfo
-    {
-        public double Width { get; set; }
-
-        public double Height { get; set; }
-    }
-
-    public static class DeviceDisplay
-    {
-        public static DisplayInfo MainDisplayInfo => new DisplayInfo { Width = 1080, Height = 1920 };
-    }
-
     public class FeatureNotSupportedException : Exception
     {
     }

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Plugin.LocalNotification;
 using Server;
 using TelraLia.Host;
+using TelraLia.ViewModels;
 using TelraLia.Views;
 using Xamarin.Forms;
 using Xunit;
@@ -128,6 +129,25 @@ namespace TelraLia.Tests
             var uri = ((UriImageSource)Views<Image>().Single().Source).Uri;
             Assert.StartsWith(Url + "/uploads/", uri.ToString());
             Assert.Equal("image/jpeg", (await new HttpClient().GetAsync(uri)).Content.Headers.ContentType.MediaType);
+
+            // Zoomed to twice its size, the image pans no further than its own edges.
+            var viewer = Views<PinchToZoomContainer>().Single();
+            var zoomed = OnMain(() =>
+            {
+                // As the platform's layout would, without renderers: the viewer and its image fill the page.
+                viewer.Layout(new Rectangle(0, 0, 360, 640));
+                viewer.Content.Layout(viewer.Bounds);
+                var pinch = (IPinchGestureController)viewer.GestureRecognizers.OfType<PinchGestureRecognizer>().Single();
+                pinch.SendPinchStarted(viewer, Point.Zero);
+                pinch.SendPinch(viewer, 2, Point.Zero);
+                pinch.SendPinchEnded(viewer);
+                var pan = (IPanGestureController)viewer.GestureRecognizers.OfType<PanGestureRecognizer>().Single();
+                pan.SendPanStarted(viewer, 1);
+                pan.SendPan(viewer, -1000, -1000, 1);
+                pan.SendPanCompleted(viewer, 1);
+                return viewer.Content;
+            });
+            Assert.Equal((-360.0, -640.0), (zoomed.TranslationX, zoomed.TranslationY));
         }
 
         [Fact]
