@@ -135,11 +135,11 @@ namespace TelraLia.ViewModels
         public DelegateCommand AddProductCommand => _addProductCommand ?? (_addProductCommand = new DelegateCommand(ExecuteAddProductCommand));
         private void ExecuteAddProductCommand()
         {
-            // Numbering is count plus one; after a removal this can repeat an existing number,
-            // e.g. removing row 2 of 5 then adding gives a second "5".
+            // Numbering follows the highest number, so after a removal no number repeats, e.g.
+            // removing row 2 of 5 then adding gives "6".
             Products.Add(new Product
             {
-                NumProduct = (Products.Count + 1).ToString(),
+                NumProduct = (Products.Select(p => int.Parse(p.NumProduct)).DefaultIfEmpty().Max() + 1).ToString(),
                 ProductName = "",
                 AcceptEquivalent = false
             });
@@ -151,9 +151,9 @@ namespace TelraLia.ViewModels
         {
             if (product != null)
             {
-                // Matches by name, not by instance, so with several rows of the same name, such as
-                // blank rows, the first of them is removed rather than the tapped one.
-                var item = Products.Where(itm => itm.ProductName == product.ProductName).FirstOrDefault();
+                // Matches by instance, so with several rows of the same name, such as blank rows,
+                // the tapped one is removed.
+                var item = Products.Where(itm => itm == product).FirstOrDefault();
                 if (item != null)
                     Products.Remove(item);
             }
