@@ -151,11 +151,9 @@ namespace TelraLia.ViewModels
         {
             if (product != null)
             {
-                // Matches by instance, so with several rows of the same name, such as blank rows,
-                // the tapped one is removed.
-                var item = Products.Where(itm => itm == product).FirstOrDefault();
-                if (item != null)
-                    Products.Remove(item);
+                // Removes the tapped row itself, so with several rows of the same name, such as
+                // blank rows, the others stay.
+                Products.Remove(product);
             }
         }
 
