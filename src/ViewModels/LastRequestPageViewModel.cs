@@ -38,9 +38,9 @@ namespace TelraLia.ViewModels
             // Runs after navigation returns. Only unread searches that have responses are marked
             // read. Statut is set before the server call so a later tap on the same item does not
             // decrement the badge again.
-            if (Ordonnance.Statut == 0 && Ordonnance.Reponses.Any())
+            if (Ordonnance.Statut == (int)RequestState.Pending && Ordonnance.Reponses.Any())
             {
-                Ordonnance.Statut = 1;
+                Ordonnance.Statut = (int)RequestState.Read;
                 await _restService.MarkOrdonnanceAsRead(Ordonnance.Id);
                 _eA.GetEvent<BadgeEvent>().Publish("DECREMENTER");
             }
