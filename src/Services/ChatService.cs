@@ -34,7 +34,7 @@ namespace TelraLia.Services
                     // after login or refresh uses the new token.
                     options.AccessTokenProvider = async () =>
                     {
-                        return await Task.FromResult<string>(await _myAccessToken());
+                        return await _myAccessToken();
                     };
                 })
                 .Build();
