@@ -112,13 +112,11 @@ namespace TelraLia.ViewModels
        
         async Task ExecuteRegisterCommand()
         {
-            var result = _restService.dlg;
-
             // Only the username and password are required locally; other checks, including the
             // password confirmation match, are left to the server.
             if (string.IsNullOrWhiteSpace(UserName) || string.IsNullOrWhiteSpace(Password))
             {
-                await result.AlertAsync("Veuillez saisir tous les champs obligatoire", "Error", "Okay");
+                await _restService.dlg.AlertAsync("Veuillez saisir tous les champs obligatoire", "Error", "Okay");
                 return;
             }
 
