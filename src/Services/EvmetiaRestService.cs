@@ -31,7 +31,7 @@ namespace TelraLia.Services
         public IUserDialogs dlg { get; set; }
         INavigationService nav { get; set; }
         IEventAggregator eA { get; set; }
-        readonly string loadinMessage = "Loading";
+        readonly string loadingMessage = "Loading";
         public EvmetiaRestService(INavigationService navigationService,
                                   IEventAggregator eventAggregator,
                                   IChatService chat,
@@ -169,7 +169,7 @@ namespace TelraLia.Services
         public async Task<User> Login(LoginDto item)
         {
             var uri = new Uri(string.Format(Config.ApiUrl + @"/api/Account/token", string.Empty));
-            dlg.ShowLoading(loadinMessage);
+            dlg.ShowLoading(loadingMessage);
 
             HttpResponseMessage response = null;
             User currentUser = null;
@@ -239,7 +239,7 @@ namespace TelraLia.Services
             if (!Barrel.Current.IsExpired("CurrentUser"))
                 return Barrel.Current.Get<User>("CurrentUser");
 
-            dlg.ShowLoading(loadinMessage);
+            dlg.ShowLoading(loadingMessage);
 
             HttpResponseMessage response = null;
             User currentUser = null;
@@ -320,7 +320,7 @@ namespace TelraLia.Services
             if (!Barrel.Current.IsExpired(uri.AbsolutePath)) return Barrel.Current.Get<List<Pharmacie>>(uri.AbsolutePath);
 
 
-            dlg.ShowLoading(loadinMessage);
+            dlg.ShowLoading(loadingMessage);
 
             HttpResponseMessage response = null;
             var data = Barrel.Current.Get<List<Pharmacie>>(uri.AbsolutePath);
@@ -354,7 +354,7 @@ namespace TelraLia.Services
         public async Task<bool> PostOrdonnance(OrdonnanceDto ord)
         {
             string url = (Config.ApiUrl + @"/api/Ordonnances");
-            dlg.ShowLoading(loadinMessage);
+            dlg.ShowLoading(loadingMessage);
 
             HttpResponseMessage response = null;
             bool result = false;
@@ -437,7 +437,7 @@ namespace TelraLia.Services
         public async Task<User> Register(RegisterModelDto item)
         {
             var uri = new Uri(string.Format(Config.ApiUrl + @"/api/Account/register", string.Empty));
-            dlg.ShowLoading(loadinMessage);
+            dlg.ShowLoading(loadingMessage);
 
             HttpResponseMessage response = null;
             User currentUser = null;
@@ -491,7 +491,7 @@ namespace TelraLia.Services
         {
             // Payments go to a separate base URL, and no token is set in this method.
             var uri = new Uri(string.Format(Config.PaiementApiUrl + @"/placePayment", string.Empty));
-            dlg.ShowLoading(loadinMessage);
+            dlg.ShowLoading(loadingMessage);
 
             HttpResponseMessage response = null;
             PaiementResult result = null;
@@ -528,7 +528,7 @@ namespace TelraLia.Services
         public async Task<bool> PostAbonnement(AbonnementDto item)
         {
             var uri = new Uri(string.Format(Config.ApiUrl + @"/api/Abonnements", string.Empty));
-            dlg.ShowLoading(loadinMessage);
+            dlg.ShowLoading(loadingMessage);
 
             HttpResponseMessage response = null;
             var result = false;
@@ -568,7 +568,7 @@ namespace TelraLia.Services
         {
             var uri = new Uri(string.Format(Config.ApiUrl + @"/api/Ordonnances/{0}", id));
 
-            dlg.ShowLoading(loadinMessage);
+            dlg.ShowLoading(loadingMessage);
 
             var result = false;
 
