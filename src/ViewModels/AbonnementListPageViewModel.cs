@@ -51,7 +51,7 @@ namespace TelraLia.ViewModels
                 {
                     // Price is shown twice: inside the designation, e.g. "Gold (5000 FCFA)", and
                     // alone as "5000 FCFA"; Montant keeps the raw value for payment.
-                    var myAbonnements = new Abonnement
+                    var abonnement = new Abonnement
                     {
                         Id = item.id,
                         Designation = string.Format("{0} ({1} FCFA)", item.designation,item.prix),
@@ -61,7 +61,7 @@ namespace TelraLia.ViewModels
                         Montant = item.prix
                     };
 
-                    Abonnements.Add(myAbonnements);
+                    Abonnements.Add(abonnement);
                 }
             }
         }
