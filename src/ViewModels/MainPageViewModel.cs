@@ -226,7 +226,7 @@ namespace TelraLia.ViewModels
 
         #endregion
 
-        #region mehtods
+        #region methods
 
 
         /// <summary>
@@ -447,7 +447,7 @@ namespace TelraLia.ViewModels
                     var notification = new LocalNotification()
                     {
                         NotificationId = 100,
-                        Title = $"Evmetia",
+                        Title = "Evmetia",
                         Description = $"Vous avez {BadgeText} réponse(s) non lue(s)",
                         ReturningData = "Dummy data",
                     };
